@@ -617,7 +617,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
         string? speedText = GetConfig("speed_policy")?.Trim();
         BtcPaySpeedPolicy? speed = null;
 
-        // A blank speed policy leaves Speed unset. Any other text must be one of the three listed
+        // A blank speed policy leaves SpeedPolicy unset. Any other text must be one of the three listed
         // names.
         if (!string.IsNullOrEmpty(speedText))
         {
@@ -641,10 +641,10 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
         // Each number setting is optional and stays null when blank. Tolerance must be 0 to 100,
         // and the minute settings must be 1 to 525,600.
         return new BtcPayCheckoutOptions(
-            TolerancePercent: ConfiguredNumber("payment_tolerance", 0m, MaxPaymentTolerance),
+            PaymentTolerance: ConfiguredNumber("payment_tolerance", 0m, MaxPaymentTolerance),
             ExpirationMinutes: ConfiguredWholeNumber("expiration_minutes"),
             MonitoringMinutes: ConfiguredWholeNumber("monitoring_minutes"),
-            Speed: speed,
+            SpeedPolicy: speed,
             DefaultPaymentMethod: method,
             PaymentMethods: ConfiguredPaymentMethods());
     }

@@ -116,10 +116,10 @@ internal sealed class BtcPayApiClient : IBtcPayApi
         // The amount travels as decimal text converted from minor units for the given currency,
         // and is tagged with that currency's code.
         BtcPayRefundDraftWire draft = new(
-            name: name,
-            paymentMethod: "Custom",
-            amount: PluginMoney.ToDecimalText(amountMinor, currency.Alpha),
-            currency: currency.Alpha);
+            Name: name,
+            RefundVariant: BtcPayRefundDraftWire.CustomVariant,
+            CustomAmount: PluginMoney.ToDecimalText(amountMinor, currency.Alpha),
+            CustomCurrency: currency.Alpha);
 
         string path = BtcPayEndpoints.InvoiceRefund(_options.StoreId, invoiceId);
         string text = await SendAsync(HttpMethod.Post, path, BtcPayOperation.RefundInvoice,

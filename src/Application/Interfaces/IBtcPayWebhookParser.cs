@@ -10,6 +10,6 @@ internal interface IBtcPayWebhookParser
     /// has already been verified.
     /// </summary>
     /// <param name="body">The exact bytes that were signed.</param>
-    /// <returns>The decoded event.</returns>
-    BtcPayWebhookEvent Parse(ReadOnlySpan<byte> body);
+    /// <returns>The decoded event; <c>null</c> for a body that names no event.</returns>
+    BtcPayWebhookEvent? Parse(ReadOnlySpan<byte> body);
 }
