@@ -87,10 +87,11 @@ internal sealed class Harness : IPluginHostPaymentApi
 }
 
 /// <summary>Answers every request with what the function gives.</summary>
-internal sealed class ScriptedHandler(Func<HttpRequestMessage, Task<HttpResponseMessage>> answer) : HttpMessageHandler
+internal sealed class ScriptedHandler(Func<HttpRequestMessage, CancellationToken, Task<HttpResponseMessage>> answer)
+    : HttpMessageHandler
 {
     public ScriptedHandler(Func<HttpRequestMessage, HttpResponseMessage> answer)
-        : this(request => Task.FromResult(answer(request)))
+        : this((request, _) => Task.FromResult(answer(request)))
     {
     }
 
@@ -98,5 +99,5 @@ internal sealed class ScriptedHandler(Func<HttpRequestMessage, Task<HttpResponse
         => new(status) { RequestMessage = request, Content = new StringContent(body, Encoding.UTF8, "application/json") };
 
     protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken ct)
-        => answer(request);
+        => answer(request, ct);
 }
