@@ -31,7 +31,7 @@ public sealed class StandInStore(
     {
         lock (_gate)
         {
-            Invoice invoice = _invoices.SingleOrDefault(i => i.Id == invoiceId)
+            Invoice invoice = FindInvoice(invoiceId)
                 ?? throw new KeyNotFoundException($"No invoice {invoiceId} at the store.");
             invoice.Status = status;
             invoice.AdditionalStatus = additionalStatus;
@@ -56,9 +56,7 @@ public sealed class StandInStore(
     {
         lock (_gate)
         {
-            PullPayment pull = FindPullPayment(pullPaymentId)
-                ?? throw new KeyNotFoundException($"No pull payment {pullPaymentId} at the store.");
-            pull.Payouts.Add(new Payout(NewId(), state, amount));
+            RequirePullPayment(pullPaymentId).Payouts.Add(new Payout(NewId(), state, amount));
         }
     }
 
@@ -67,8 +65,7 @@ public sealed class StandInStore(
     {
         lock (_gate)
         {
-            (FindPullPayment(pullPaymentId)
-             ?? throw new KeyNotFoundException($"No pull payment {pullPaymentId} at the store.")).Archived = true;
+            RequirePullPayment(pullPaymentId).Archived = true;
         }
     }
 
@@ -124,20 +121,20 @@ public sealed class StandInStore(
                 .Where(i => i.OrderId == query["orderId"]).Reverse()
                 .Take(int.Parse(query["take"] ?? int.MaxValue.ToString(), CultureInfo.InvariantCulture))
                 .Select(i => i.ToJson()))),
-            ["stores", _, "invoices", var id] when get => _invoices.SingleOrDefault(i => i.Id == id) is { } found
+            ["stores", _, "invoices", var id] when get => FindInvoice(id) is { } found
                 ? (HttpStatusCode.OK, found.ToJson())
-                : Error(HttpStatusCode.NotFound, "invoice-not-found", "The invoice could not be found."),
+                : InvoiceNotFound(),
             ["stores", _, "invoices", var id, "refund"] when post => Refund(id, body, site),
             ["stores", _, "pull-payments"] when get => (HttpStatusCode.OK, ListOf(_pullPayments
                 .Where(p => !p.Archived || query["includeArchived"] == "true").Select(p => p.ToJson()))),
             ["pull-payments", var id] when get => FindPullPayment(id) is { } found
                 ? (HttpStatusCode.OK, found.ToJson())
-                : Error(HttpStatusCode.NotFound, "pullpayment-not-found", "The pull payment could not be found."),
+                : PullPaymentNotFound(),
             ["pull-payments", var id, "payouts"] when get => FindPullPayment(id) is { } found
                 ? (HttpStatusCode.OK, ListOf(found.Payouts
                     .Where(p => p.State != "Cancelled" || query["includeCancelled"] == "true")
                     .Select(p => p.ToJson(found))))
-                : Error(HttpStatusCode.NotFound, "pullpayment-not-found", "The pull payment could not be found."),
+                : PullPaymentNotFound(),
             _ => Error(HttpStatusCode.NotFound, "not-found", "No such route."),
         };
     }
@@ -160,10 +157,10 @@ public sealed class StandInStore(
 
     private (HttpStatusCode, JsonNode?) Refund(string invoiceId, JsonNode? body, string site)
     {
-        Invoice? invoice = _invoices.SingleOrDefault(i => i.Id == invoiceId);
+        Invoice? invoice = FindInvoice(invoiceId);
         if (invoice is null)
         {
-            return Error(HttpStatusCode.NotFound, "invoice-not-found", "The invoice could not be found.");
+            return InvoiceNotFound();
         }
 
         if (invoice.Status != "Settled")
@@ -185,7 +182,18 @@ public sealed class StandInStore(
         return (HttpStatusCode.OK, pull.ToJson());
     }
 
+    private Invoice? FindInvoice(string id) => _invoices.SingleOrDefault(i => i.Id == id);
+
     private PullPayment? FindPullPayment(string id) => _pullPayments.SingleOrDefault(p => p.Id == id);
+
+    private PullPayment RequirePullPayment(string id)
+        => FindPullPayment(id) ?? throw new KeyNotFoundException($"No pull payment {id} at the store.");
+
+    private static (HttpStatusCode, JsonNode?) InvoiceNotFound()
+        => Error(HttpStatusCode.NotFound, "invoice-not-found", "The invoice could not be found.");
+
+    private static (HttpStatusCode, JsonNode?) PullPaymentNotFound()
+        => Error(HttpStatusCode.NotFound, "pullpayment-not-found", "The pull payment could not be found.");
 
     private static bool IsPositive(string? amount)
         => decimal.TryParse(amount, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out decimal value)
