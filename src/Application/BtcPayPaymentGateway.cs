@@ -453,7 +453,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
         => PluginReply.Raw(status, System.Text.Encoding.UTF8.GetBytes(body), TextPlain);
 
     /// <summary>
-    /// Verifies that the configured server, store and API key are reachable and correct.
+    /// Verifies that the settings are valid and the configured server, store and API key are reachable and correct.
     /// </summary>
     /// <remarks>
     /// Checks the API key first, then asks the store how many payment methods it has enabled, so an
@@ -466,9 +466,11 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
 
         try
         {
-            // ConfiguredOptions reports every bad or missing setting as InvalidOperationException.
-            // Only that exception becomes an Error report here.
+            // The settings reads report every bad or missing setting a payment needs as
+            // InvalidOperationException. Only that exception becomes an Error report here.
             client = CreateClient(ConfiguredOptions());
+            RequireCurrency();
+            ConfiguredCheckoutOptions();
         }
         catch (InvalidOperationException misconfigured)
         {

@@ -16,7 +16,9 @@ public sealed class SettingsTests
     [InlineData("store_id", "my store")]
     [InlineData("api_key", "key with space")]
     [InlineData("api_key", "")]
-    public async Task A_bad_connection_setting_is_reported_as_health_error(string key, string value)
+    [InlineData("currency", "BTC")]
+    [InlineData("speed_policy", "HighSpeed")]
+    public async Task A_bad_setting_is_reported_as_health_error(string key, string value)
     {
         var report = await new Harness((key, value)).Gateway.GetStatusAsync(CancellationToken.None);
 
