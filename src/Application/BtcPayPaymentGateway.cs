@@ -378,18 +378,18 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
 
         // Without a secret no delivery can be verified, so every webhook is refused with 400
         // before its body is looked at.
-        string? secret = GetConfig("webhook_secret")?.Trim();
+        string? secret = GetConfig(BtcPayConfigKeys.WebhookSecret)?.Trim();
 
         if (string.IsNullOrEmpty(secret))
         {
             _logger.LogWarning(
-                "A BTCPay webhook arrived but {Setting} is not set, so it cannot be verified", "webhook_secret");
+                "A BTCPay webhook arrived but {Setting} is not set, so it cannot be verified", BtcPayConfigKeys.WebhookSecret);
 
             return Text(BadRequestStatus, NotConfigured);
         }
 
         // The signature over the raw body decides whether the delivery was sent by the store.
-        if (!_verifier.IsAuthentic(secret, HeaderValue(call.Headers, "BTCPay-Sig"), call.Body.Span))
+        if (!_verifier.IsAuthentic(secret, HeaderValue(call.Headers, BtcPayHeaders.Signature), call.Body.Span))
         {
             _logger.LogWarning("A BTCPay webhook failed signature verification and was ignored");
 
@@ -401,7 +401,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
         // Parsing happens only after the signature matched, so an unsigned body is never read as
         // an event.
         BtcPayWebhookEvent? received = _parser.Parse(call.Body.Span);
-        string? store = GetConfig("store_id")?.Trim();
+        string? store = GetConfig(BtcPayConfigKeys.StoreId)?.Trim();
 
         if (received is null
             || !BtcPayIdentifiers.IsWellFormed(received.InvoiceId)
@@ -561,7 +561,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
     {
         // Settings are checked in the order server, store, key, and the first invalid one is
         // reported. Require trims each value.
-        string? server = Require("server_url");
+        string? server = Require(BtcPayConfigKeys.ServerUrl);
 
         if (!BtcPayServerUrls.TryNormalize(server, out string normalized))
         {
@@ -570,7 +570,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
                 + "without user info, query or fragment.");
         }
 
-        string store = Require("store_id");
+        string store = Require(BtcPayConfigKeys.StoreId);
 
         if (!BtcPayIdentifiers.IsWellFormed(store))
         {
@@ -578,7 +578,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
                 "BTCPay: the 'store_id' setting must be a store id: letters, digits, hyphens and underscores only.");
         }
 
-        string key = Require("api_key");
+        string key = Require(BtcPayConfigKeys.ApiKey);
 
         if (!BtcPayApiKeys.IsWellFormed(key))
         {
@@ -593,7 +593,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
     {
         // A blank or missing setting falls back to USD. The trimmed code is looked up by
         // BtcPayCurrencies.FromAlpha.
-        string? code = GetConfig("currency");
+        string? code = GetConfig(BtcPayConfigKeys.Currency);
 
         if (!string.IsNullOrWhiteSpace(code))
         {
@@ -616,7 +616,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
 
     private BtcPayCheckoutOptions ConfiguredCheckoutOptions()
     {
-        string? speedText = GetConfig("speed_policy")?.Trim();
+        string? speedText = GetConfig(BtcPayConfigKeys.SpeedPolicy)?.Trim();
         BtcPaySpeedPolicy? speed = null;
 
         // A blank speed policy leaves SpeedPolicy unset. Any other text must be one of the three listed
@@ -627,7 +627,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
                 "BTCPay: the 'speed_policy' setting must be MediumSpeed, LowMediumSpeed or LowSpeed.");
         }
 
-        string? method = GetConfig("default_payment_method")?.Trim();
+        string? method = GetConfig(BtcPayConfigKeys.DefaultPaymentMethod)?.Trim();
 
         // A blank default method is stored as null, not as empty text.
         if (string.IsNullOrEmpty(method))
@@ -643,9 +643,9 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
         // Each number setting is optional and stays null when blank. Tolerance must be 0 to 100,
         // and the minute settings must be 1 to 525,600.
         return new BtcPayCheckoutOptions(
-            PaymentTolerance: ConfiguredNumber("payment_tolerance", 0m, MaxPaymentTolerance),
-            ExpirationMinutes: ConfiguredWholeNumber("expiration_minutes"),
-            MonitoringMinutes: ConfiguredWholeNumber("monitoring_minutes"),
+            PaymentTolerance: ConfiguredNumber(BtcPayConfigKeys.PaymentTolerance, 0m, MaxPaymentTolerance),
+            ExpirationMinutes: ConfiguredWholeNumber(BtcPayConfigKeys.ExpirationMinutes),
+            MonitoringMinutes: ConfiguredWholeNumber(BtcPayConfigKeys.MonitoringMinutes),
             SpeedPolicy: speed,
             DefaultPaymentMethod: method,
             PaymentMethods: ConfiguredPaymentMethods());
@@ -653,7 +653,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
 
     private IReadOnlyList<string> ConfiguredPaymentMethods()
     {
-        string? value = GetConfig("payment_methods");
+        string? value = GetConfig(BtcPayConfigKeys.PaymentMethods);
 
         if (string.IsNullOrWhiteSpace(value))
         {

@@ -57,6 +57,6 @@ internal static class BtcPayCheckoutLinks
     {
         // Segments keep their trailing slash, hence the trim. The comparison is ordinal, so an id
         // that differs only in case does not match.
-        return string.Equals(Uri.UnescapeDataString(segment.TrimEnd('/')), invoiceId, StringComparison.Ordinal);
+        return string.Equals(Uri.UnescapeDataString(segment.TrimEnd(BtcPayCharacters.PathSeparator)), invoiceId, StringComparison.Ordinal);
     }
 }

@@ -308,7 +308,7 @@ internal sealed class BtcPayApiClient : IBtcPayApi
         // 404, such as a wrong store id, stays Refused.
         if (status == HttpStatusCode.NotFound
             && operation == BtcPayOperation.GetInvoice
-            && errorCode == "invoice-not-found")
+            && errorCode == BtcPayErrorCodes.InvoiceNotFound)
         {
             return new BtcPayApiException(operation, BtcPayFailureKind.InvoiceNotFound, (int)status, errorCode);
         }
