@@ -39,14 +39,14 @@ internal sealed class BtcPayApiClient : IBtcPayApi
     private readonly HttpClient _http;
     private readonly BtcPayClientOptions _options;
     private readonly ILogger _logger;
-    private readonly PluginHttp _plugin;
+    private readonly PluginHttp _pluginHttp;
 
     public BtcPayApiClient(HttpClient http, BtcPayClientOptions options, ILogger logger, TimeProvider time)
     {
         _http = http;
         _options = options;
         _logger = logger;
-        _plugin = new PluginHttp(time);
+        _pluginHttp = new PluginHttp(time);
     }
 
     /// <inheritdoc />
@@ -176,7 +176,7 @@ internal sealed class BtcPayApiClient : IBtcPayApi
     {
         try
         {
-            byte[] bytes = await _plugin
+            byte[] bytes = await _pluginHttp
                 .ReadBoundedAsync(response, MaxResponseBytes, RequestTimeout, ct)
                 .ConfigureAwait(false);
             return Encoding.UTF8.GetString(bytes);
@@ -255,7 +255,7 @@ internal sealed class BtcPayApiClient : IBtcPayApi
 
         try
         {
-            using HttpResponseMessage response = await _plugin
+            using HttpResponseMessage response = await _pluginHttp
                 .SendAsync(_http, request, RequestTimeout, ct)
                 .ConfigureAwait(false);
             // This runs before the body is read, so a body served from another host is never read.
