@@ -113,7 +113,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
     /// <returns>True when the invoice is in the configured currency.</returns>
     public bool AcceptsCurrency(string currencyNumeric)
     {
-        BtcPayCurrency currency = ConfiguredCurrency();
+        BtcPayCurrency? currency = ConfiguredCurrency();
 
         // An unknown configured currency matches no invoice.
         return currency is not null && currency.Numeric == currencyNumeric;
@@ -154,7 +154,7 @@ public sealed class BtcPayPaymentGateway : PaymentGatewayBase, IPaymentPlugin, I
         return new PaymentSession(invoice.Id, invoice.CheckoutLink);
     }
 
-    private static async Task<BtcPayInvoice> FindReusableInvoiceAsync(
+    private static async Task<BtcPayInvoice?> FindReusableInvoiceAsync(
         IBtcPayApi client,
         PaymentInstruction instruction,
         BtcPayCurrency currency,

@@ -12,7 +12,7 @@ internal sealed class BtcPayWebhookVerifier : IBtcPayWebhookVerifier
     /// <summary>
     /// A blank secret throws rather than returning false.
     /// </summary>
-    public bool IsAuthentic(string secret, string? signature, ReadOnlySpan<byte> body)
+    public bool IsAuthentic(string? secret, string? signature, ReadOnlySpan<byte> body)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(secret);
 
