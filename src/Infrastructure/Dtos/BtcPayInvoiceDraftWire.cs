@@ -5,8 +5,8 @@ using Renrelia.Hostpanel.Plugins.BtcPay.Domain;
 namespace Renrelia.Hostpanel.Plugins.BtcPay.Infrastructure.Dtos;
 
 /// <summary>
-/// Body of <c>POST /api/v1/stores/{storeId}/invoices</c> — the checkout-drafting surface used
-/// when <c>StartPaymentSession</c> runs in checkout-draft mode. Field names and string-encoded
+/// Body of <c>POST /api/v1/stores/{storeId}/invoices</c>, sent when <c>CreatePaymentAsync</c>
+/// opens an invoice. Field names and string-encoded
 /// amounts follow the Greenfield schema: amounts travel as decimal strings, not JSON numbers,
 /// and <c>checkout</c> is the <c>InvoiceCheckout</c> object rather than a flat field bag.
 /// </summary>
